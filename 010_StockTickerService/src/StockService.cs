@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.IO;
+using System.Text;
+using System.ServiceModel;
+using System.ServiceModel.Web;
+using System.Runtime.Serialization;
+using System.Text.RegularExpressions;
+
+namespace StockTickerService
+{
+    /// <summary>
+    /// Field names are serialized as they stand, so the differing casing of symbol is visible to
+    /// clients.
+    /// </summary>
+    [DataContract]
+    public class StockData
+    {
+        [DataMember]
+        public string symbol { get; set; }
+
+        [DataMember]
+        public string StockName { get; set; }
+
+        [DataMember]
+        public string LastTrade { get; set; }
+
+        [DataMember]
+        public string Change { get; set; }
+
+        [DataMember]
+        public string Volume { get; set; }
+    }
+    public class StockService : IStockService
+    {
+        readonly List<StockData> theQuotes = new List<StockData>();
+        public IList<StockData> GetStockData(string symbols)
+        {
+            // An empty symbol list makes no request and returns the list as it stands.
+            if (symbols != string.Empty)
+            {
+                string strResponse = GetStock(symbols);
+                // Splits on CRLF only, so each quote line must end with that sequence to be
+                // separated.
+                string[] lines = Regex.Split(strResponse, "\r\n");
+
+                foreach (string str in lines)
+                {
+                    // Quotes around text fields are removed before splitting so that names come
+                    // back without them.
+                    string temp = str.Replace("\"", string.Empty);
+
+                    if (temp != string.Empty)
+                    {
+                        // Empty fields are dropped, so a blank value shifts every later field one
+                        // index to the left.
+                        string[] stockData = temp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+
+                        // Lines with fewer than five fields cannot fill every StockData member and
+                        // are skipped, not reported.
+                        if (stockData.Length < 5)
+                            continue;
+
+                        StockData fileLineObj = new StockData();
+                        fileLineObj.symbol = stockData[0].ToString();
+                        fileLineObj.StockName = stockData[1].ToString();
+                        fileLineObj.LastTrade = stockData[2].ToString();
+                        fileLineObj.Change = stockData[3].ToString();
+                        fileLineObj.Volume = stockData[4].ToString();
+                        theQuotes.Add(fileLineObj);
+                    }
+                }
+            }
+            return theQuotes;
+        }
+        string GetStock(string symbols)
+        {
+            // Escapes each symbol separately so that '+' stays the separator the feed expects,
+            // e.g. "A&B+MSFT" becomes "A%26B+MSFT".
+            string encodedSymbols = string.Join("+", symbols.Split('+').Select(Uri.EscapeDataString));
+            // The format string requests fields in the order symbol, name, last trade, change,
+            // volume, which the indexes in GetStockData rely on.
+            string timeWebAddy = "http://finance.yahoo.com/d/quotes.csv?s=" + encodedSymbols + "&f=snl1c1v";
+
+            WebRequest wrGETURL = WebRequest.Create(timeWebAddy);
+
+            WebResponse objResponse = wrGETURL.GetResponse(); // Returns a response from an Internet resource
+
+            Stream objStream = objResponse.GetResponseStream(); // Return the data stream from the Internet resource
+
+            StreamReader objStreamReader = new StreamReader(objStream); // Open the stream using a StreamReader for easy access
+
+            string strResponse = objStreamReader.ReadToEnd(); // Read the entire stream content
+
+            if (objStreamReader != null)
+                objStreamReader = null;
+
+            // Make Sure We Close Stream
+            if (objStream != null)
+                objStream.Close();
+
+            // Clean up the streaming content
+            if (objResponse != null)
+                objResponse.Close();
+
+            
+            return strResponse;
+        }
+        private string[] GetDisplayValues(string stockQuoteDetails)
+        {
+            string[] stockData = stockQuoteDetails.Split(new char[] { '"' });
+            if (stockData.Length < 5)
+                return new string[0];
+            StringBuilder strStockValues = new StringBuilder();
+            strStockValues.Append(stockData[1] + stockData[4]);
+            return strStockValues.ToString().Split(new char[] { ',' });
+        }
+    }
+        [ServiceContract]
+        public interface IStockService
+        {
+            [OperationContract]
+            IList<StockData> GetStockData(string symbols);
+        }
+    
+}
