@@ -1,5 +1,4 @@
 using System;
-using GARVEREN.WebParts.Common;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
 
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;

@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Collections.Generic;
 using System.Data;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.Utilities;
 using System.Web.UI.WebControls;
@@ -11,7 +10,6 @@ using System.Text;
 using System.Xml;
 using System.Web;
 using System.Collections;
-using Microsoft.SharePoint.Administration;
 using System.Diagnostics;
 using Microsoft.Office.Server.UserProfiles;
 using Microsoft.Office.Server;
@@ -32,6 +30,7 @@ namespace GARVEREN.WebParts
         private int _currentPageNumber = 0;
         public string DiscussionListName { get; set; }
         public string PageSize { get; set; }
+        public string WPTitle { get; set; }
         public int CurrentPageNumber
         {
             get

@@ -5,9 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls.WebParts;
 using System.Web;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 

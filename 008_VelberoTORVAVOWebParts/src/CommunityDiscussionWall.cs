@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.ComponentModel;
+using GARVEREN.WebParts;
 namespace Velbero.TORVAVO.WebParts
 {
     [ToolboxItem(false)]
