@@ -385,7 +385,7 @@ namespace GARVEREN.WebParts.QuickPoll {
                 updateProgress.ID = "voteUpdateProgress";
                 updateProgress.AssociatedUpdatePanelID = "quickPollUpdatePanel";
                 
-                updateProgress.Controls.Add(progressImg);
+                updateProgress.ProgressTemplate = new CompiledTemplateBuilder(container => container.Controls.Add(progressImg));
 
                 AddVotePanel(updatePanel);
                 

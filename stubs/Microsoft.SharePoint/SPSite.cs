@@ -43,18 +43,22 @@ namespace Microsoft.SharePoint
             get
             {
                 HttpContext context = HttpContext.Current;
-                string login = context != null && context.User != null && !string.IsNullOrEmpty(context.User.Identity.Name)
-                    ? context.User.Identity.Name : @"SHAREPOINT\system";
-                lock (users)
+                return EnsureUser(context != null && context.User != null && !string.IsNullOrEmpty(context.User.Identity.Name)
+                    ? context.User.Identity.Name : @"SHAREPOINT\system");
+            }
+        }
+
+        public SPUser EnsureUser(string login)
+        {
+            lock (users)
+            {
+                SPUser user = users.FirstOrDefault(u => string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase));
+                if (user == null)
                 {
-                    SPUser user = users.FirstOrDefault(u => string.Equals(u.LoginName, login, StringComparison.OrdinalIgnoreCase));
-                    if (user == null)
-                    {
-                        user = new SPUser(users.Count + 1, login);
-                        users.Add(user);
-                    }
-                    return user;
+                    user = new SPUser(users.Count + 1, login);
+                    users.Add(user);
                 }
+                return user;
             }
         }
 
