@@ -442,9 +442,9 @@ namespace GARVEREN.WebParts.QuickPoll {
             string userName = curWeb.CurrentUser.LoginName;
             newSurveyItem.Update();
 
+            // RenderContents adds the thanks panel and chart once voteClick is set.
             if (UserHasVoted(surveyList)) {
                 hasVoted = true;
-                AddThanksPanel(updatePanel);
             }
         
             voteClick = true;

@@ -37,10 +37,10 @@ namespace GARVEREN.WebParts.QuickPoll
         {
             foreach (SPField fl in checkList.Fields)
             {
-                if (fl.Type == SPFieldType.MultiChoice)
+                if (fl.Type == SPFieldType.Choice)
                 {
-                    // SPFieldChoice derives from SPFieldMultiChoice, so both casts are valid for a
-                    // MultiChoice field.
+                    // A poll's question is a Choice field, as QuickPoll reads it. SPFieldChoice
+                    // derives from SPFieldMultiChoice, so both casts are valid for it.
                     SPFieldChoice spFC = (SPFieldChoice)fl;
                     // A poll needs at least two options, so a question with one or no choices
                     // makes the survey unusable.
@@ -208,10 +208,10 @@ namespace GARVEREN.WebParts.QuickPoll
             {
                 //Save any exception and return true
                 toolPartException = ex.Message.ToString();
+                if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
-            // A failure still returns true, so the page does not stop. The message stays in
-            // toolPartException and is copied to AnyExceptions only at the start of a later
-            // ApplyChanges call.
+            // A failure still returns true, so the page does not stop. The message is passed on
+            // to the web part's AnyExceptions.
             return true;
 
         }

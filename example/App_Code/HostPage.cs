@@ -29,6 +29,12 @@ namespace ExampleHost
         {
             writer.RenderEndTag();
         }
+
+        /// <summary>Mono's EditorPart refuses to pre-render outside an EditorZone, which it has not.</summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            if (!(Control is EditorPart)) base.OnPreRender(e);
+        }
     }
 
     public class HostPage : Page
@@ -89,7 +95,7 @@ namespace ExampleHost
             editedPart = Request.QueryString["edit"] == null ? null : WebParts(this).FirstOrDefault(p => p is IWebEditable);
             if (editedPart == null) return;
 
-            Panel toolPane = new Panel { ID = "ToolPane", CssClass = "ms-ToolPaneOuter" };
+            Panel toolPane = new Panel { ID = "EditorParts", CssClass = "ms-ToolPaneOuter" };
             toolPane.Controls.Add(new LiteralControl("<h3>" + Server.HtmlEncode(editedPart.Title) + "</h3>"));
             foreach (EditorPart editorPart in ((IWebEditable)editedPart).CreateEditorParts())
             {
@@ -102,7 +108,7 @@ namespace ExampleHost
             ok.Click += ToolPaneOk_Click;
             toolPane.Controls.Add(ok);
             toolPane.Controls.Add(new HyperLink { ID = "ToolPaneCancel", Text = "Cancel", NavigateUrl = Request.Path });
-            Form.Controls.Add(toolPane);
+            Master.FindControl("ToolPane").Controls.Add(toolPane);
         }
 
         /// <summary>OK: each editor part applies its values to the part, which are then kept.</summary>
@@ -115,7 +121,7 @@ namespace ExampleHost
             FieldInfo errors = editedPart.GetType().GetField("AnyExceptions");
             string message = errors == null ? null : errors.GetValue(editedPart) as string;
             if (string.IsNullOrEmpty(message)) Response.Redirect(Request.Path);
-            else Form.Controls.Add(new Label { ID = "ToolPaneError", CssClass = "ms-error", Text = Server.HtmlEncode(message) });
+            else Master.FindControl("ToolPane").Controls.Add(new Label { ID = "ToolPaneError", CssClass = "ms-error", Text = Server.HtmlEncode(message) });
         }
 
         protected override void OnPreRender(EventArgs e)

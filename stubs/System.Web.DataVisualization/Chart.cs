@@ -64,8 +64,6 @@ namespace System.Web.UI.DataVisualization.Charting
         protected override void AddAttributesToRender(HtmlTextWriter writer)
         {
             writer.AddAttribute(HtmlTextWriterAttribute.Class, "chart");
-            writer.AddStyleAttribute(HtmlTextWriterStyle.Width, Width.ToString());
-            writer.AddStyleAttribute(HtmlTextWriterStyle.Height, Height.ToString());
             base.AddAttributesToRender(writer);
         }
 
