@@ -5,6 +5,7 @@
     <li><a href="Weather.aspx">Weather</a></li>
     <li><a href="DiscussionWall.aspx">Community Discussion Wall</a></li>
     <li><a href="Calendar.aspx">Event Roll-Up Calendar</a></li>
+    <li><a href="CalendarMissingList.aspx">Event Roll-Up Calendar of a list that does not exist</a></li>
     <li><a href="TorvavoDiscussionWall.aspx">TORVAVO Discussion Wall</a></li>
     <li><a href="TorvavoCalendar.aspx">TORVAVO Company Calendar</a></li>
     <li><a href="StockTickerService/StockService.svc">Stock ticker service</a></li>

@@ -47,6 +47,8 @@ namespace ExampleHost
             {
                 SPList events = web.Lists[web.Lists.Add(calendar, "Events", SPListTemplateType.Events)];
                 AddEvent(events, "Team meeting", DateTime.Today.AddHours(10), DateTime.Today.AddHours(11));
+                AddEvent(events, "Lunch and learn", DateTime.Today.AddHours(12), DateTime.Today.AddHours(13));
+                AddEvent(events, "Board meeting", first.AddMonths(1).AddDays(2).AddHours(9), first.AddMonths(1).AddDays(2).AddHours(12));
                 AddEvent(events, "Planning day", first.AddDays(4).AddHours(9), first.AddDays(4).AddHours(17));
                 AddEvent(events, "Sales conference", first.AddDays(9).AddHours(9), first.AddDays(11).AddHours(17));
             }
