@@ -33,6 +33,8 @@ namespace StockTickerService
         [DataMember]
         public string Volume { get; set; }
     }
+    // One instance a call, so theQuotes holds only this call's quotes.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class StockService : IStockService
     {
         readonly List<StockData> theQuotes = new List<StockData>();
