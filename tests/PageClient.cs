@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 
 /// <summary>Drives a page of the started example as a browser does: GET, then POST back its form.</summary>
 public class PageClient
@@ -27,8 +26,8 @@ public class PageClient
         foreach (KeyValuePair<string, string> change in changes) values[change.Key] = change.Value;
         StringBuilder body = new StringBuilder();
         foreach (KeyValuePair<string, string> value in values)
-            body.Append(body.Length == 0 ? "" : "&").Append(HttpUtility.UrlEncode(value.Key)).Append('=').Append(HttpUtility.UrlEncode(value.Value));
-        string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            body.Append(body.Length == 0 ? "" : "&").Append(WebUtility.UrlEncode(value.Key)).Append('=').Append(WebUtility.UrlEncode(value.Value));
+        string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
         HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(url, action));
         return Send(request, body.ToString());
     }
@@ -74,17 +73,17 @@ public class PageClient
         {
             Match option = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
             if (!option.Success) option = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
-            if (option.Success) values[HttpUtility.HtmlDecode(select.Groups[1].Value)] = HttpUtility.HtmlDecode(option.Groups[1].Value);
+            if (option.Success) values[WebUtility.HtmlDecode(select.Groups[1].Value)] = WebUtility.HtmlDecode(option.Groups[1].Value);
         }
         foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-            values[HttpUtility.HtmlDecode(area.Groups[1].Value)] = HttpUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
+            values[WebUtility.HtmlDecode(area.Groups[1].Value)] = WebUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
         return values;
     }
 
     static string Attribute(string attributes, string name)
     {
         Match match = Regex.Match(attributes, "\\b" + name + "=\"([^\"]*)\"");
-        return match.Success ? HttpUtility.HtmlDecode(match.Groups[1].Value) : null;
+        return match.Success ? WebUtility.HtmlDecode(match.Groups[1].Value) : null;
     }
 
     string Send(HttpWebRequest request, string body)

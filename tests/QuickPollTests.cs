@@ -7,6 +7,9 @@ using Xunit;
 
 public class QuickPollTests
 {
+    /// <summary>Voters are new to each run, so the suite can run again against the same server.</summary>
+    static readonly string Run = System.Guid.NewGuid().ToString("N").Substring(0, 6);
+
     /// <summary>Each chart row: choice, label, count.</summary>
     static Dictionary<string, (string label, int count)> Chart(string html)
     {
@@ -27,12 +30,12 @@ public class QuickPollTests
     [Fact]
     public void VotesAreCountedAndTheResultsChartShowsEachChoicesShare()
     {
-        string first = Vote(new PageClient(), "poll-ann", "Yes");
+        string first = Vote(new PageClient(), "poll-ann-" + Run, "Yes");
         Assert.Single(Regex.Matches(first, "Thank You for voting"));
         var before = Chart(first);
         Assert.Equal(new[] { "Yes", "No", "Cannot Say" }, before.Keys);
 
-        var after = Chart(Vote(new PageClient(), "poll-ben", "No"));
+        var after = Chart(Vote(new PageClient(), "poll-ben-" + Run, "No"));
         Assert.Equal(before["Yes"].count, after["Yes"].count);
         Assert.Equal(before["No"].count + 1, after["No"].count);
         int total = after.Values.Sum(v => v.count);
@@ -44,7 +47,7 @@ public class QuickPollTests
     public void AUserWhoHasVotedSeesTheResultsInsteadOfTheVoteForm()
     {
         PageClient page = new PageClient();
-        Vote(page, "poll-cid", "Cannot Say");
+        Vote(page, "poll-cid-" + Run, "Cannot Say");
         page.Get("QuickPoll.aspx");
         Assert.DoesNotContain("value=\"Vote\"", page.Html);
         Assert.Single(Regex.Matches(page.Html, "Thank You for voting"));
@@ -71,7 +74,7 @@ public class QuickPollTests
     public void TheEditorPartSavesChartTypeAndSizeForTheNextRender()
     {
         Edit("333", "222", "Pyramid");
-        string html = Vote(new PageClient(), "poll-eve", "Yes");
+        string html = Vote(new PageClient(), "poll-eve-" + Run, "Yes");
         Assert.Contains("<div class=\"chart\" style=\"height:222px;width:333px;\">", html);
         Assert.Contains("class='chart-Pyramid'", html);
     }
