@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds the solution, starts the example's servers, runs the xunit tests under Mono, stops the servers.
-set -eu
+set -euo pipefail
 cd "$(dirname "$0")/.."
 
 runner="$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
