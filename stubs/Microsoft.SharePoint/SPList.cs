@@ -13,11 +13,11 @@ using System.Xml;
 
 namespace Microsoft.SharePoint
 {
-    public enum SPListTemplateType { GenericList = 100, DocumentLibrary = 101, Events = 106, Survey = 102, DiscussionBoard = 108 }
+    public enum SPListTemplateType { GenericList = 100, Survey = 102, Events = 106, DiscussionBoard = 108 }
 
-    public enum SPBaseType { GenericList = 0, DocumentLibrary = 1, DiscussionBoard = 3, Survey = 4 }
+    public enum SPBaseType { GenericList = 0, DiscussionBoard = 3, Survey = 4 }
 
-    public enum SPFieldType { Integer = 1, Text = 2, Note = 3, DateTime = 4, Counter = 5, Choice = 6, Lookup = 7, Boolean = 8, Number = 9, User = 20, MultiChoice = 15, File = 18 }
+    public enum SPFieldType { Integer = 1, Text = 2, Note = 3, DateTime = 4, Counter = 5, Choice = 6, MultiChoice = 15, File = 18, User = 20 }
 
     public class SPListCollection : IEnumerable
     {
@@ -85,11 +85,9 @@ namespace Microsoft.SharePoint
             ID = Guid.NewGuid();
             ParentWeb = web;
             Title = title;
-            Description = description;
             BaseTemplate = templateType;
             BaseType = templateType == SPListTemplateType.Survey ? SPBaseType.Survey
-                : templateType == SPListTemplateType.DiscussionBoard ? SPBaseType.DiscussionBoard
-                : templateType == SPListTemplateType.DocumentLibrary ? SPBaseType.DocumentLibrary : SPBaseType.GenericList;
+                : templateType == SPListTemplateType.DiscussionBoard ? SPBaseType.DiscussionBoard : SPBaseType.GenericList;
             Fields = new SPFieldCollection(this);
             Fields.AddBuiltIn("ID", "ID", SPFieldType.Counter);
             Fields.AddBuiltIn("Title", "Title", SPFieldType.Text);
@@ -115,7 +113,6 @@ namespace Microsoft.SharePoint
         public Guid ID { get; private set; }
         public SPWeb ParentWeb { get; private set; }
         public string Title { get; set; }
-        public string Description { get; set; }
         public SPBaseType BaseType { get; private set; }
         public SPListTemplateType BaseTemplate { get; private set; }
         public int WriteSecurity { get; set; }
@@ -306,8 +303,8 @@ namespace Microsoft.SharePoint
             User = web.GetUserById(LookupId);
         }
 
-        public int LookupId { get; private set; }
-        public string LookupValue { get; private set; }
+        internal int LookupId { get; private set; }
+        internal string LookupValue { get; private set; }
         public SPUser User { get; private set; }
     }
 
@@ -353,7 +350,7 @@ namespace Microsoft.SharePoint
             {
                 string folder = Folder == null ? ParentList.RootFolderUrl : Folder.Url;
                 object name = this["FileLeafRef"];
-                return folder + "/" + (name != null && (IsFolder || ParentList.BaseType == SPBaseType.DocumentLibrary) ? name : ID + "_.000");
+                return folder + "/" + (IsFolder ? name : ID + "_.000");
             }
         }
 
@@ -423,7 +420,6 @@ namespace Microsoft.SharePoint
 
         internal SPList List { get; private set; }
         public int Count { get { return items.Count; } }
-        public SPListItem this[int index] { get { return items[index]; } }
 
         /// <summary>An unsaved item in the list's root folder.</summary>
         public SPListItem Add()
