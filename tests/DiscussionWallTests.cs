@@ -91,4 +91,28 @@ public class DiscussionWallTests
         Assert.Matches("repDiscussions_ctl00_lnkViewReplies_0\" title=\"1\"[^>]*>Replies \\(1\\)<", page.Html);
         Assert.Matches("repDiscussions_ctl00_repReplies_0_ctl00_lblBody_0\" class=\"body\">" + reply + "<", page.Html);
     }
+
+    static void SetPageSizeInTheToolPane(PageClient editor, string pageSize)
+    {
+        editor.Get("DiscussionWall.aspx?edit=1");
+        editor.Post(new Dictionary<string, string> { { editor.NameOf("ToolPanePageSize"), pageSize }, { editor.NameOf("ToolPaneOk"), "OK" } });
+    }
+
+    [Fact]
+    public void PageSizeSetInTheToolPaneHoldsForEveryUser()
+    {
+        PageClient editor = new PageClient();
+        editor.Get("DiscussionWall.aspx?user=wall-editor");
+        Post(editor, "One more discussion " + Guid.NewGuid());
+        try
+        {
+            SetPageSizeInTheToolPane(editor, "3");
+            Assert.Equal(3, Bodies(new PageClient().Get("DiscussionWall.aspx")).Length);
+            Assert.Matches("value=\"3\" name=\"[^\"]*ToolPanePageSize\"", editor.Get("DiscussionWall.aspx?edit=1"));
+        }
+        finally
+        {
+            SetPageSizeInTheToolPane(editor, "2");
+        }
+    }
 }

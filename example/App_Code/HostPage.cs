@@ -2,7 +2,8 @@
 // shared/DESIGN.md, "The example host"). Every page inherits HostPage, which
 // - mends Mono's web parts (a PartAdapter, and one child collection a part),
 // - keeps each part's [Personalizable] property values between requests,
-// - shows SharePoint's tool pane for an IWebEditable part on ?edit=1.
+// - shows SharePoint's tool pane on ?edit=1: an IWebEditable part's editor parts, and a text box for
+//   each public [WebBrowsable] string property of the part.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -42,6 +43,7 @@ namespace ExampleHost
         static readonly Dictionary<string, object> personalization = new Dictionary<string, object>();
         static readonly BindingFlags instanceField = BindingFlags.NonPublic | BindingFlags.Instance;
         readonly List<EditorPart> editorParts = new List<EditorPart>();
+        readonly Dictionary<PropertyInfo, TextBox> browsableBoxes = new Dictionary<PropertyInfo, TextBox>();
         WebPart editedPart;
 
         /// <summary>Mono's Part keeps its children apart from Control's: one collection serves both.</summary>
@@ -64,6 +66,12 @@ namespace ExampleHost
         static IEnumerable<PropertyInfo> PersonalizableProperties(WebPart part)
         {
             return part.GetType().GetProperties().Where(p => p.CanWrite && p.GetCustomAttributes(typeof(PersonalizableAttribute), true).Length > 0);
+        }
+
+        static IEnumerable<PropertyInfo> BrowsableProperties(WebPart part)
+        {
+            return part.GetType().GetProperties().Where(p => p.CanWrite && p.PropertyType == typeof(string)
+                && p.GetCustomAttributes(typeof(WebBrowsableAttribute), true).Cast<WebBrowsableAttribute>().Any(a => a.Browsable));
         }
 
         string Key(WebPart part, PropertyInfo property)
@@ -92,17 +100,27 @@ namespace ExampleHost
                     }
             }
             base.OnInit(e);
-            editedPart = Request.QueryString["edit"] == null ? null : WebParts(this).FirstOrDefault(p => p is IWebEditable);
+            editedPart = Request.QueryString["edit"] == null ? null : WebParts(this).FirstOrDefault(p => p is IWebEditable || BrowsableProperties(p).Any());
             if (editedPart == null) return;
 
             Panel toolPane = new Panel { ID = "EditorParts", CssClass = "ms-ToolPaneOuter" };
             toolPane.Controls.Add(new LiteralControl("<h3>" + Server.HtmlEncode(editedPart.Title) + "</h3>"));
-            foreach (EditorPart editorPart in ((IWebEditable)editedPart).CreateEditorParts())
+            foreach (EditorPart editorPart in editedPart is IWebEditable ? ((IWebEditable)editedPart).CreateEditorParts() : EditorPartCollection.Empty)
             {
                 ShareChildCollection(editorPart);
                 typeof(EditorPart).GetField("webPartToEdit", instanceField).SetValue(editorPart, editedPart);
                 editorParts.Add(editorPart);
                 toolPane.Controls.Add(editorPart);
+            }
+            foreach (PropertyInfo property in BrowsableProperties(editedPart))
+            {
+                WebDisplayNameAttribute name = (WebDisplayNameAttribute)property.GetCustomAttributes(typeof(WebDisplayNameAttribute), true).FirstOrDefault();
+                TextBox box = new TextBox { ID = "ToolPane" + property.Name };
+                Panel row = new Panel();
+                row.Controls.Add(new Label { Text = Server.HtmlEncode(name == null ? property.Name : name.DisplayName) + " ", AssociatedControlID = box.ID });
+                row.Controls.Add(box);
+                toolPane.Controls.Add(row);
+                browsableBoxes[property] = box;
             }
             Button ok = new Button { ID = "ToolPaneOk", Text = "OK" };
             ok.Click += ToolPaneOk_Click;
@@ -111,10 +129,11 @@ namespace ExampleHost
             Master.FindControl("ToolPane").Controls.Add(toolPane);
         }
 
-        /// <summary>OK: each editor part applies its values to the part, which are then kept.</summary>
+        /// <summary>OK: each editor part and text box applies its value to the part; the values are then kept.</summary>
         void ToolPaneOk_Click(object sender, EventArgs e)
         {
             foreach (EditorPart editorPart in editorParts) editorPart.ApplyChanges();
+            foreach (KeyValuePair<PropertyInfo, TextBox> browsable in browsableBoxes) browsable.Key.SetValue(editedPart, browsable.Value.Text, null);
             lock (personalization)
                 foreach (PropertyInfo property in PersonalizableProperties(editedPart))
                     personalization[Key(editedPart, property)] = property.GetValue(editedPart, null);
@@ -127,6 +146,7 @@ namespace ExampleHost
         protected override void OnPreRender(EventArgs e)
         {
             if (!IsPostBack) foreach (EditorPart editorPart in editorParts) editorPart.SyncChanges();
+            if (!IsPostBack) foreach (KeyValuePair<PropertyInfo, TextBox> browsable in browsableBoxes) browsable.Value.Text = (string)browsable.Key.GetValue(editedPart, null);
             base.OnPreRender(e);
         }
     }
