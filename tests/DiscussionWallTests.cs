@@ -92,10 +92,10 @@ public class DiscussionWallTests
         Assert.Matches("repDiscussions_ctl00_repReplies_0_ctl00_lblBody_0\" class=\"body\">" + reply + "<", page.Html);
     }
 
-    static void SetPageSizeInTheToolPane(PageClient editor, string pageSize)
+    static void SetInTheToolPane(PageClient editor, string wall, string setting, string value)
     {
-        editor.Get("DiscussionWall.aspx?edit=1");
-        editor.Post(new Dictionary<string, string> { { editor.NameOf("ToolPanePageSize"), pageSize }, { editor.NameOf("ToolPaneOk"), "OK" } });
+        editor.Get(wall + "?edit=1");
+        editor.Post(new Dictionary<string, string> { { editor.NameOf("ToolPane" + setting), value }, { editor.NameOf("ToolPaneOk"), "OK" } });
     }
 
     [Fact]
@@ -106,13 +106,30 @@ public class DiscussionWallTests
         Post(editor, "One more discussion " + Guid.NewGuid());
         try
         {
-            SetPageSizeInTheToolPane(editor, "3");
+            SetInTheToolPane(editor, "DiscussionWall.aspx", "PageSize", "3");
             Assert.Equal(3, Bodies(new PageClient().Get("DiscussionWall.aspx")).Length);
             Assert.Matches("value=\"3\" name=\"[^\"]*ToolPanePageSize\"", editor.Get("DiscussionWall.aspx?edit=1"));
         }
         finally
         {
-            SetPageSizeInTheToolPane(editor, "2");
+            SetInTheToolPane(editor, "DiscussionWall.aspx", "PageSize", "2");
+        }
+    }
+
+    [Fact]
+    public void APostToAListThatIsNotThereShowsTheWallsError()
+    {
+        PageClient editor = new PageClient();
+        try
+        {
+            SetInTheToolPane(editor, "TorvavoDiscussionWall.aspx", "DiscussionListName", "NoSuchList");
+            Assert.DoesNotContain("lblError", editor.Html);
+            Post(editor, "Lost post");
+            Assert.Matches("_lblError\" class=\"ms-error\">CommunityWallUC btnPostDiscussion_Click:-- <br />Message: List 'NoSuchList' does not exist", editor.Html);
+        }
+        finally
+        {
+            SetInTheToolPane(editor, "TorvavoDiscussionWall.aspx", "DiscussionListName", "Discussion");
         }
     }
 }

@@ -409,6 +409,7 @@ namespace GARVEREN.WebParts
             try
             {
                 lblError.Text = strError;
+                lblError.Visible = true;
             }
             catch (Exception)
             { }
