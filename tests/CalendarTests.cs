@@ -67,6 +67,12 @@ public class CalendarTests
 
         page.PostBack(Calendar, "V" + Day(First.AddMonths(1)));
         Assert.Equal(1, Cell(page.Html, First.AddMonths(1).AddDays(2)).bullets);
+        Assert.Equal(1, Cell(page.Html, First.AddMonths(2).AddDays(-1)).bullets);
+        Assert.Equal(listsMiddleDays ? 1 : 0, Cell(page.Html, First.AddMonths(2)).bullets);
+
+        new PageClient().Get(calendar + "?user=calendar-other");
+        page.PostBack(Calendar, Day(First.AddMonths(1).AddDays(5)));
+        Assert.Equal(1, Cell(page.Html, First.AddMonths(1).AddDays(2)).bullets);
     }
 
     static void PickList(string calendar, string list)

@@ -64,6 +64,8 @@ public class DiscussionWallTests
             seen.AddRange(Bodies(page.Html));
         }
         Assert.Equal("Welcome to the community wall.", seen.Last());
+        string replies = string.Join("|", Regex.Matches(page.Html, "repReplies_\\d+_ctl\\d\\d_lblBody_\\d+\" class=\"body\">([^<]*)<").Cast<Match>().Select(m => m.Groups[1].Value));
+        Assert.Contains("Thanks, glad to be here.|You are welcome.", replies);
         page.PostBack(Prefix + "lbtnPrevious", "");
         Assert.False(Disabled(page.Html, "lbtnNext"));
     }

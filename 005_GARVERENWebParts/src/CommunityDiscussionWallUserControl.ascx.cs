@@ -155,7 +155,8 @@ namespace GARVEREN.WebParts
                 DataTable dtReplies = new DataTable();
                 //Elevated privilege to fetch the data
                 SPSecurity.CodeToRunElevated el = null;
-                using (SPWeb objWeb = new SPSite(SPContext.Current.Web.Url).OpenWeb())
+                using (SPSite objSite = new SPSite(SPContext.Current.Web.Url))
+                using (SPWeb objWeb = objSite.OpenWeb())
                 {
                     SPUser user = objWeb.CurrentUser;
                     el = new SPSecurity.CodeToRunElevated(delegate()
@@ -169,6 +170,7 @@ namespace GARVEREN.WebParts
                             dtReplies.Columns.Add("RepliesAuthor", Type.GetType("System.String"));
                             dtReplies.Columns.Add("RepliesBody", Type.GetType("System.String"));
                             dtReplies.Columns.Add("RepliesCreated", Type.GetType("System.String"));
+                            dtReplies.Columns.Add("RepliesCreatedDate", Type.GetType("System.DateTime"));
                             foreach (SPListItem item in oList.Items)
                             {
                                 int Parent_Folder_Id = Convert.ToInt32(item.Fields["Parent Folder Id"].GetFieldValueAsText(item["Parent Folder Id"]));
@@ -192,6 +194,7 @@ namespace GARVEREN.WebParts
                                     {
                                         DateTime createdDate = DateTime.Parse(item["Created"].ToString());
                                         created = string.Format("{0:dd MMM, yyyy hh:mm tt}", createdDate);
+                                        dr["RepliesCreatedDate"] = createdDate;
                                     }
                                     string body = string.Empty;
                                     if (item["Body"] != null)
@@ -205,7 +208,7 @@ namespace GARVEREN.WebParts
                                     dr["RepliesCreated"] = created;
                                     dr["RepliesItemURL"] = item.ParentList.DefaultViewUrl.Replace("AllItems.aspx", "DispForm.aspx?ID=") + item.ID.ToString() + urlFormatStringAmp;
                                     dtReplies.Rows.Add(dr);
-                                    dtReplies.DefaultView.Sort = "RepliesCreated ASC";
+                                    dtReplies.DefaultView.Sort = "RepliesCreatedDate ASC";
                                 }
                             }
                         }
@@ -227,7 +230,8 @@ namespace GARVEREN.WebParts
                 StringBuilder strAllReplies = new StringBuilder(string.Empty);
                 //Elevated privilege to fetch the data
                 SPSecurity.CodeToRunElevated el = null;
-                using (SPWeb objWeb = new SPSite(SPContext.Current.Web.Url).OpenWeb())
+                using (SPSite objSite = new SPSite(SPContext.Current.Web.Url))
+                using (SPWeb objWeb = objSite.OpenWeb())
                 {
                     SPUser user = objWeb.CurrentUser;
                     el = new SPSecurity.CodeToRunElevated(delegate()
@@ -309,7 +313,8 @@ namespace GARVEREN.WebParts
                 SPUser loggedInUser = null;
                 DataTable dtDiscussionThreads = null;
                 string rootSiteURL = SPContext.Current.Site.Url;
-                using (SPWeb objWeb = new SPSite(strCommunityURL).OpenWeb())
+                using (SPSite objSite = new SPSite(strCommunityURL))
+                using (SPWeb objWeb = objSite.OpenWeb())
                 {
 
                     loggedInUser = SPContext.Current.Web.CurrentUser;
@@ -419,7 +424,8 @@ namespace GARVEREN.WebParts
         {
             try
             {
-                using (SPWeb ospWeb = new SPSite(SPContext.Current.Web.Url).OpenWeb())
+                using (SPSite ospSite = new SPSite(SPContext.Current.Web.Url))
+                using (SPWeb ospWeb = ospSite.OpenWeb())
                 {
                     SPUser loggedInUser = ospWeb.CurrentUser;
                     SPSecurity.RunWithElevatedPrivileges(delegate()
@@ -469,51 +475,53 @@ namespace GARVEREN.WebParts
                     lblReplyResult = (Label)repDiscussions.Items[e.Item.ItemIndex].FindControl("lblReplyResult");
 
                     SPUser loggedInUser = null;
-                    using (SPWeb oWeb = new SPSite(SPContext.Current.Web.Url).OpenWeb())
+                    using (SPSite oSite = new SPSite(SPContext.Current.Web.Url))
+                    using (SPWeb oWeb = oSite.OpenWeb())
                     {
                         loggedInUser = oWeb.CurrentUser;
                     }
-                    SPSecurity.RunWithElevatedPrivileges(delegate()
+                    // The reply is written with the user's own rights, and SharePoint checks the
+                    // page's form digest on the update.
+                    using (SPSite site = new SPSite(SPContext.Current.Web.Url))
+                    using (SPWeb web = site.OpenWeb())
                     {
-                        using (SPWeb web = new SPSite(SPContext.Current.Web.Url).OpenWeb())
+
+                        SPList list = web.Lists[DiscussionListName];
+                        SPListItem postToReply = list.GetItemById(Convert.ToInt32(txtID.Text.Trim()));
+                        Guid uniqueId = new Guid(txtGUID.Text.Trim());
+                        int discussionID = Convert.ToInt32(txtID.Text.Trim());
+                        foreach (SPListItem item in list.Items)
                         {
-
-                            SPList list = web.Lists[DiscussionListName];
-                            SPListItem postToReply = list.GetItemById(Convert.ToInt32(txtID.Text.Trim()));
-                            Guid uniqueId = new Guid(txtGUID.Text.Trim());
-                            int discussionID = Convert.ToInt32(txtID.Text.Trim());
-                            foreach (SPListItem item in list.Items)
+                            int Parent_Folder_Id = Convert.ToInt32(item.Fields["Parent Folder Id"].GetFieldValueAsText(item["Parent Folder Id"]));
+                            if (Parent_Folder_Id.Equals(discussionID))
                             {
-                                int Parent_Folder_Id = Convert.ToInt32(item.Fields["Parent Folder Id"].GetFieldValueAsText(item["Parent Folder Id"]));
-                                if (Parent_Folder_Id.Equals(discussionID))
-                                {
-                                    postToReply = item;
-                                    break;
-                                }
-                                if (item.ID.Equals(discussionID))
-                                {
-                                    postToReply = item;
-                                    break;
-                                }
+                                postToReply = item;
+                                break;
                             }
-
-
-                            string strTitle = txtReply.Text.Trim();
-                            if (strTitle.Length > 14)
+                            if (item.ID.Equals(discussionID))
                             {
-                                strTitle = strTitle.Substring(0, 15);
+                                postToReply = item;
+                                break;
                             }
-                            web.AllowUnsafeUpdates = true;
-                            SPListItem newReply = SPUtility.CreateNewDiscussionReply(postToReply);
-                            newReply[SPBuiltInFieldId.Body] = txtReply.Text.Trim();
-                            newReply[SPBuiltInFieldId.Title] = strTitle;
-                            newReply["Created By"] = loggedInUser;
-                            newReply.Update();
-                            web.AllowUnsafeUpdates = false;
-
                         }
-                    });
+
+
+                        string strTitle = txtReply.Text.Trim();
+                        if (strTitle.Length > 14)
+                        {
+                            strTitle = strTitle.Substring(0, 15);
+                        }
+                        SPListItem newReply = SPUtility.CreateNewDiscussionReply(postToReply);
+                        newReply[SPBuiltInFieldId.Body] = txtReply.Text.Trim();
+                        newReply[SPBuiltInFieldId.Title] = strTitle;
+                        newReply["Created By"] = loggedInUser;
+                        newReply.Update();
+
+                    }
                     LoadDiscussions(SPContext.Current.Web.Url);
+                    // The rebinding made new controls for the item; the result goes to them.
+                    txtReply = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtReply");
+                    lblReplyResult = (Label)repDiscussions.Items[e.Item.ItemIndex].FindControl("lblReplyResult");
                     txtReply.Text = "Enter Another Reply Here...";
                     lblReplyResult.Text = "Reply Post Successfully! Post Another Reply";
                 }
@@ -530,7 +538,8 @@ namespace GARVEREN.WebParts
                 string strUserDetails = string.Empty;
                 SPSecurity.RunWithElevatedPrivileges(delegate()
                 {
-                    using (SPWeb web = new SPSite(SPContext.Current.Site.Url).OpenWeb())
+                    using (SPSite site = new SPSite(SPContext.Current.Site.Url))
+                    using (SPWeb web = site.OpenWeb())
                     {
                         string name = string.Empty;
                         string profileURL = string.Empty;
@@ -564,7 +573,8 @@ namespace GARVEREN.WebParts
                                     }
 
                                     imageURL = strImage;
-                                    using (SPWeb oMySiteWeb = new SPSite(profileManager.MySiteHostUrl).OpenWeb())
+                                    using (SPSite oMySite = new SPSite(profileManager.MySiteHostUrl))
+                                    using (SPWeb oMySiteWeb = oMySite.OpenWeb())
                                     {
                                         SPFile oFile = oMySiteWeb.GetFile(strImage.Replace(profileManager.MySiteHostUrl, ""));
                                         if (oFile.Exists)

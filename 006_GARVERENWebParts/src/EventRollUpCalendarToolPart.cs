@@ -107,8 +107,10 @@ namespace GARVEREN.WebParts
             catch (Exception ex)
             {
                 toolPartException = ex.Message.ToString();
+                if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
-            // Returns true even if an exception was caught.
+            // Returns true even if an exception was caught; its message is passed on to the web
+            // part's AnyExceptions.
             return true;
         }
 

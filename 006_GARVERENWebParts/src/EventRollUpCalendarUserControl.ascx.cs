@@ -6,6 +6,7 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint;
 using System.Data;
+using System.Globalization;
 
 namespace GARVEREN.WebParts
 {
@@ -20,7 +21,7 @@ namespace GARVEREN.WebParts
 
         /// <summary>
         /// Runs on every request, postbacks included, so the selected date is reset to today and
-        /// the cached day list is rebuilt for the current month each time.
+        /// the day list is rebuilt for the month shown each time.
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
@@ -55,15 +56,14 @@ namespace GARVEREN.WebParts
 
                 
 
-               // Save First and  Last Date of the given Month
-                DateTime firstDayOfMonth = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+               // Save First and  Last Date of the given Month: the one the user moved to, else this one
+                DateTime shownDate = cal.VisibleDate == DateTime.MinValue ? DateTime.Now : cal.VisibleDate;
+                DateTime firstDayOfMonth = new DateTime(shownDate.Year, shownDate.Month, 1);
                 // Example: first day 2010-02-01 gives AddMonths(1) = 2010-03-01, minus one day =
                 // 2010-02-28.
                 DateTime lastDayOfMonth = firstDayOfMonth.AddMonths(1).AddDays(-1);
                 SaveMonthlyCalendarDates(firstDayOfMonth.ToString("yyyy-MM-dd"), lastDayOfMonth.ToString("yyyy-MM-dd"));
-                // DateTime.Today is concatenated with the current culture's default format and is
-                // not URL-encoded.
-                lnkToday.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl + "?CalendarDate=" + DateTime.Today + "&CalendarPeriod=Day";
+                lnkToday.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl + "?CalendarDate=" + DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&CalendarPeriod=Day";
                 lnkView.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl;
 
 
@@ -79,8 +79,8 @@ namespace GARVEREN.WebParts
 
 
         /// <summary>
-        /// Builds the list of "yyyy/MM/dd" strings for days with events and stores it in
-        /// Cache["Calendar"] for cal_DayRender. Only the month of startDate is used; EndDate is not
+        /// Builds the list of "yyyy/MM/dd" strings for days with events and stores it in this
+        /// control's ViewState["Calendar"] for cal_DayRender. Only the month of startDate is used; EndDate is not
         /// read.
         /// </summary>
         private void SaveMonthlyCalendarDates(string startDate,string EndDate)
@@ -104,8 +104,8 @@ namespace GARVEREN.WebParts
                 sQuery.ExpandRecurrence = true;
                 sQuery.CalendarDate = new DateTime(Convert.ToDateTime(startDate).Year, Convert.ToDateTime(startDate).Month, 1);
                 sQuery.ViewFields = viewFields;
-                SPWeb oWebRoot = SPContext.Current.Site.RootWeb;
-                sList = oWebRoot.Lists[_calendarListName];
+                SPWeb oWeb = SPContext.Current.Web;
+                sList = oWeb.Lists[_calendarListName];
                 // Each GetItems call queries the list again.
                 SPListItemCollection siCol = sList.GetItems(sQuery);
                 dTable = sList.GetItems(sQuery).GetDataTable();
@@ -121,10 +121,9 @@ namespace GARVEREN.WebParts
                         string enddate = item["EndDate"].ToString(); ;
                         DateTime EndEventDate = Convert.ToDateTime(enddate);
 
-                        // span.Days counts whole days only. Example: 2010-03-01 09:00 to
-                        // 2010-03-03 08:00 is 1 day 23 hours, so only 03-01 and 03-02 are added
-                        // and 03-03 is left unmarked.
-                        TimeSpan span = EndEventDate - StartEventDate;
+                        // Counts calendar days. Example: 2010-03-01 09:00 to 2010-03-03 08:00 spans
+                        // 2 days, so 03-01, 03-02 and 03-03 are added.
+                        TimeSpan span = EndEventDate.Date - StartEventDate.Date;
 
                         int Numberofdays = 0;
                         if (span.Days >= 1)
@@ -144,9 +143,8 @@ namespace GARVEREN.WebParts
                         }
                     }
                 }
-                // The application-wide cache is shared across users and pages, so the last month
-                // loaded by any instance is what all of them render.
-                Cache["Calendar"] = dateList;
+                // Kept with this control on this page, apart from other users and other instances.
+                ViewState["Calendar"] = dateList;
             }
             catch (Exception ex)
             {
@@ -231,9 +229,9 @@ namespace GARVEREN.WebParts
 
                 //Get eventList
 
-                if (Cache["Calendar"] != null)
+                if (ViewState["Calendar"] != null)
                 {
-                    ArrayList eventList = (ArrayList)Cache["Calendar"];
+                    ArrayList eventList = (ArrayList)ViewState["Calendar"];
                     if (eventList != null)
                     {
                         // The date format must match the one used in SaveMonthlyCalendarDates or
@@ -261,14 +259,12 @@ namespace GARVEREN.WebParts
                             }
                             e.Cell.Controls.Add(new LiteralControl("</div>"));
                             e.Cell.Attributes.Add("style", "font-weight:bold;");
-                            // Resets the class for event days, so an event day that is today but
-                            // not selected, or in another month, loses its "current" or
-                            // "otherMonth" class.
-                            if (e.Day.IsToday && e.Day.IsSelected)
+                            // Sets the class for event days by the same rules as above.
+                            if (e.Day.IsToday)
                             {
                                 e.Cell.CssClass = "current";
                             }
-                            else if (e.Day.IsWeekend)
+                            else if (e.Day.IsWeekend && !e.Day.IsOtherMonth)
                             {
                                 if (e.Day.IsSelected)
                                 {
@@ -279,7 +275,7 @@ namespace GARVEREN.WebParts
                                     e.Cell.CssClass = "weekend";
                                 }
                             }
-                            else
+                            else if (!e.Day.IsOtherMonth)
                             {
                                 if (e.Day.IsSelected)
                                 {
@@ -344,9 +340,9 @@ namespace GARVEREN.WebParts
                             + @"</Value></Leq></And></Or></Where>";
                 
                 SPQuery query_2 = new SPQuery();
+                query_2.ExpandRecurrence = true;
                 // Matches events that start before the selected day and end after it, so multi-day
-                // events show on their middle days. No ExpandRecurrence here, unlike the first
-                // query.
+                // events show on their middle days.
                 query_2.Query = @"<Where><And><Lt><FieldRef Name=""EventDate"" /><Value IncludeTimeValue=""TRUE"" Type=""DateTime"">"
                             + cal.SelectedDate.ToString("yyyy-MM-ddT00\\:00\\:00Z")
                             + @"</Value></Lt><Gt><FieldRef Name=""EndDate"" /><Value IncludeTimeValue=""TRUE"" Type=""DateTime"">"

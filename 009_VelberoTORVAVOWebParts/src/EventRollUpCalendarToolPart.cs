@@ -115,9 +115,10 @@ namespace Velbero.TORVAVO.WebParts
             {
                 //Catch the Exception
                 toolPartException = ex.Message.ToString();
+                if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
-            // Still reports success after a caught exception; the message is only kept in
-            // toolPartException.
+            // Still reports success after a caught exception; the message is passed on to the
+            // web part's AnyExceptions.
             return true;
         }
         /// <summary>

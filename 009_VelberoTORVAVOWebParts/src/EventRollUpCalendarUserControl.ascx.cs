@@ -89,7 +89,7 @@ namespace Velbero.TORVAVO.WebParts
                     lblHeader.Text = _title;
                     // These lookups throw if the list name is not found on the current web; the
                     // outer catch then replaces the whole control with the message.
-                    lnkToday.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl + "?CalendarDate=" + DateTime.Today + "&CalendarPeriod=Day";
+                    lnkToday.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl + "?CalendarDate=" + DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "&CalendarPeriod=Day";
                     lnkView.HRef = SPContext.Current.Web.Lists[_calendarListName].DefaultViewUrl;
                 }
 
@@ -108,10 +108,10 @@ namespace Velbero.TORVAVO.WebParts
         private void SaveMonthlyCalendarDates(string startDate, string EndDate)
         {
             string viewQuery;
-            // Only events that start on or after the first day and end on or before the last day
-            // match; events that cross a month boundary are left out.
+            // Events that overlap the month match: they start on or before its last day and end on
+            // or after its first, so events that cross a month boundary are kept.
             viewQuery =
-                "<Where><And><Geq><FieldRef Name='EventDate' /><Value Type='DateTime'>" + startDate + "</Value></Geq><Leq><FieldRef Name='EndDate' /><Value Type='DateTime'>" + EndDate + "</Value></Leq></And></Where>";
+                "<Where><And><Leq><FieldRef Name='EventDate' /><Value Type='DateTime'>" + EndDate + "</Value></Leq><Geq><FieldRef Name='EndDate' /><Value Type='DateTime'>" + startDate + "</Value></Geq></And></Where>";
 
             string viewFields = "<FieldRef Name=\"EventDate\" /><FieldRef Name=\"Title\" /><FieldRef Name=\"EndDate\" />";
 
@@ -124,9 +124,12 @@ namespace Velbero.TORVAVO.WebParts
                 spQuery = new SPQuery();
                 spQuery.Query = viewQuery;
                 spQuery.ViewFields = viewFields;
-                // Queries the root web of the site collection, whereas the links and event list
-                // use the current web, so both must hold a list with this name.
-                SPWeb spWeb = SPContext.Current.Site.RootWeb;
+                // With ExpandRecurrence, recurring events come back as one item per occurrence in
+                // the month around CalendarDate.
+                spQuery.ExpandRecurrence = true;
+                spQuery.CalendarDate = Convert.ToDateTime(startDate);
+                // The current web, as the links and the event list use.
+                SPWeb spWeb = SPContext.Current.Web;
                 _list = spWeb.Lists[_calendarListName];
                 dtCalendarTable = _list.GetItems(spQuery).GetDataTable();
                 aldates = new ArrayList();
@@ -142,9 +145,9 @@ namespace Velbero.TORVAVO.WebParts
                         }
                     }
                 }
-                // Stored in the application-wide cache under one fixed key, so all users and web
-                // part instances share the last month queried.
-                Cache["Calendar"] = aldates;
+                // Kept with this control on this page, apart from other users and other instances,
+                // and carried over postbacks.
+                ViewState["Calendar"] = aldates;
             }
             catch (System.Exception ex)
             {
@@ -215,9 +218,9 @@ namespace Velbero.TORVAVO.WebParts
                     e.Cell.CssClass = "selected";
                 }
 
-                if (Cache["Calendar"] != null)
+                if (ViewState["Calendar"] != null)
                 {
-                    ArrayList al = (ArrayList)Cache["Calendar"];
+                    ArrayList al = (ArrayList)ViewState["Calendar"];
                     if (al != null)
                     {
                         // Only days that appear in the cached month list get bullets and bold
@@ -246,15 +249,14 @@ namespace Velbero.TORVAVO.WebParts
                             e.Cell.Controls.Add(new LiteralControl("</div>"));
                             e.Cell.Attributes.Add("style", "font-weight:bold;");
 
-                            // Reapplies the classes because the plain weekday and other-month
-                            // branches above may already have set a class, and a day with events
-                            // gets the same rules.
-                            if (e.Day.IsToday && e.Day.IsSelected)
+                            // Reapplies the classes by the same rules as above, so a day with
+                            // events keeps its today and other-month classes.
+                            if (e.Day.IsToday)
                             {
                                 e.Cell.CssClass = "current";
 
                             }
-                            else if (e.Day.IsWeekend)
+                            else if (e.Day.IsWeekend && !e.Day.IsOtherMonth)
                             {
                                 if (e.Day.IsSelected)
                                 {
@@ -265,7 +267,7 @@ namespace Velbero.TORVAVO.WebParts
                                     e.Cell.CssClass = "weekend";
                                 }
                             }
-                            else if (e.Day.IsSelected)
+                            else if (e.Day.IsSelected && !e.Day.IsOtherMonth)
                             {
                                 e.Cell.CssClass = "selected";
                             }

@@ -51,6 +51,7 @@ namespace ExampleHost
                 AddEvent(events, "Board meeting", first.AddMonths(1).AddDays(2).AddHours(9), first.AddMonths(1).AddDays(2).AddHours(12));
                 AddEvent(events, "Planning day", first.AddDays(4).AddHours(9), first.AddDays(4).AddHours(17));
                 AddEvent(events, "Sales conference", first.AddDays(9).AddHours(9), first.AddDays(11).AddHours(17));
+                AddEvent(events, "Night launch", first.AddMonths(2).AddDays(-1).AddHours(20), first.AddMonths(2).AddHours(8));
             }
 
             UserProfileManager profiles = new UserProfileManager(ServerContext.GetContext(site));
@@ -60,11 +61,15 @@ namespace ExampleHost
             AddProfile(profiles, "carol", "Carol Clark", null);
 
             SPList board = web.Lists[web.Lists.Add("Discussion", "Discussion board", SPListTemplateType.DiscussionBoard)];
-            SPListItem welcome = AddPost(SPUtility.CreateNewDiscussion(board.Items, "Welcome"), web.EnsureUser("bob"), "Welcome to the community wall.", -2);
-            AddPost(SPUtility.CreateNewDiscussion(board.Items, "Lunch"), web.EnsureUser("carol"), "Who is up for lunch on Friday?", -1);
+            DateTime welcomeDay = first.AddMonths(-2).AddDays(27);
+            SPListItem welcome = AddPost(SPUtility.CreateNewDiscussion(board.Items, "Welcome"), web.EnsureUser("bob"), "Welcome to the community wall.", welcomeDay.AddHours(9));
+            AddPost(SPUtility.CreateNewDiscussion(board.Items, "Lunch"), web.EnsureUser("carol"), "Who is up for lunch on Friday?", DateTime.Now.AddHours(-1));
             SPListItem reply = SPUtility.CreateNewDiscussionReply(welcome);
             reply["Title"] = "Thanks";
-            AddPost(reply, web.EnsureUser("carol"), "Thanks, glad to be here.", 0);
+            AddPost(reply, web.EnsureUser("carol"), "Thanks, glad to be here.", welcomeDay.AddHours(10));
+            reply = SPUtility.CreateNewDiscussionReply(welcome);
+            reply["Title"] = "You are welcome";
+            AddPost(reply, web.EnsureUser("bob"), "You are welcome.", first.AddMonths(-1).AddHours(9));
         }
 
         static void AddEvent(SPList list, string title, DateTime start, DateTime end)
@@ -84,11 +89,11 @@ namespace ExampleHost
             profile.Commit();
         }
 
-        static SPListItem AddPost(SPListItem post, SPUser author, string body, int hoursAgo)
+        static SPListItem AddPost(SPListItem post, SPUser author, string body, DateTime created)
         {
             post["Body"] = body;
             post["Author"] = author;
-            post["Created"] = DateTime.Now.AddHours(hoursAgo);
+            post["Created"] = created;
             post.Update();
             return post;
         }
