@@ -36,6 +36,7 @@ public class StockServiceTests
     {
         Assert.Equal(new[] { "MSFT|Microsoft Corporation|25.42|+0.31|48210633", "IBM|International Business Machines|131.27|-1.05|5236410" },
             CallGetStockData("MSFT+IBM"));
+        Assert.Equal(new[] { "ACME|Acme Widgets, Inc.|48.10|+0.25|1203400" }, CallGetStockData("ACME"));
         Assert.Empty(CallGetStockData(""));
     }
 

@@ -7,18 +7,20 @@ namespace GARVEREN.Library.DataAccess
     {
         public static SPUser GetCurrentUser()
         {
-            return GetCurrentWeb().CurrentUser;
+            // The web and its site are opened for this call alone, so both are disposed here.
+            using (SPWeb web = GetCurrentWeb())
+            using (SPSite site = web.Site)
+            {
+                return web.CurrentUser;
+            }
         }
 
         public static SPWeb GetCurrentWeb()
         {
             // Requires HttpContext.Current, so calls from timer jobs or console code fail here.
-            using (SPSite site = new SPSite(HttpContext.Current.Request.Url.ToString()))
-            {
-                // The returned web outlives its disposed site and is never disposed by these
-                // methods.
-                return site.OpenWeb();
-            }
+            SPSite site = new SPSite(HttpContext.Current.Request.Url.ToString());
+            // The site stays open for the returned web; the caller disposes both (web.Site).
+            return site.OpenWeb();
         }
     }
 }

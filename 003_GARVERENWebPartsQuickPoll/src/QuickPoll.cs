@@ -28,7 +28,7 @@ namespace GARVEREN.WebParts.QuickPoll {
         WebDescription("Enter the of the chart."),
         Personalizable(PersonalizationScope.User),
         Category("Chart Settings"),
-        DefaultValue(250)]
+        DefaultValue(200)]
         public int ChartWidth {
             get { return chartWidth; }
             set { chartWidth = value; }
@@ -43,7 +43,7 @@ namespace GARVEREN.WebParts.QuickPoll {
         WebDisplayName("Chart Height"),
         WebDescription("Enter the of the chart."),
         Category("Chart Settings"),
-        DefaultValue(250)]
+        DefaultValue(200)]
         public int ChartHeight {
             get { return chartHeight; }
             set { chartHeight = value; }
@@ -57,7 +57,7 @@ namespace GARVEREN.WebParts.QuickPoll {
         WebDisplayName("Chart Type"),
         Personalizable(PersonalizationScope.Shared),
         Category("Chart Settings"),
-        DefaultValue(SeriesChartType.Doughnut)]
+        DefaultValue(SeriesChartType.Pie)]
         public SeriesChartType ChartType {
             get { return chartType; }
             set { chartType = value; }

@@ -222,10 +222,13 @@ namespace GARVEREN.WebParts.WeatherWidget
                     temp = item.Split( '^' );
                     ddlLocationList.Items.Add( new ListItem( temp[1], temp[0] ) );
                 }
-                // The list and Go button stay hidden when no locations match.
+                // The list and Go button are hidden when no locations match.
                 if( ddlLocationList.Items.Count > 0 ) {
                     ddlLocationList.Visible = true;
                     BtnGo.Visible = true;
+                } else {
+                    ddlLocationList.Visible = false;
+                    BtnGo.Visible = false;
                 }
             } catch( System.Exception ex ) {
                 HandleException( ex );
@@ -350,13 +353,15 @@ namespace GARVEREN.WebParts.WeatherWidget
         }
 
         /// <summary>
-        /// Renders only the children, without the user control's own wrapper.
+        /// Renders only the children, without the user control's own wrapper. A child that throws
+        /// is followed by the error message.
         /// </summary>
         protected override void Render( HtmlTextWriter writer ) {
             try {
                 this.RenderChildren( writer );
             } catch( System.Exception ex ) {
                 HandleException( ex );
+                this.RenderChildren( writer );
             }
         }
     }

@@ -57,12 +57,13 @@ namespace DalvaNex
                 carsProxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
                 carsProxy.GetStockDataAsync(_symbolList);
             }
-            if (_duration != null && _duration != string.Empty)
+            int seconds;
+            if (int.TryParse(_duration, out seconds))
             {
                 sltimer = new DispatcherTimer();
                 // The stored text is taken as whole seconds, for example "30" gives a 30 second
-                // refresh. A non-numeric value makes Convert.ToInt32 throw here.
-                sltimer.Interval = new TimeSpan(0, 0, 0, Convert.ToInt32(_duration));
+                // refresh. A non-numeric value starts no timer.
+                sltimer.Interval = new TimeSpan(0, 0, 0, seconds);
                 sltimer.Tick += new EventHandler(sltimer_Tick);
                 sltimer.Start();
             }
@@ -101,11 +102,14 @@ namespace DalvaNex
         }
 
         /// <summary>
-        /// e.Result is read without checking e.Error, so a failed call throws here rather than
-        /// leaving the old data on screen.
+        /// A failed call leaves the old data on screen.
         /// </summary>
         private void stockproxy_GetStockDataCompleted(object sender, GetStockDataCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                return;
+            }
             stockList = new List<StockData>();
             foreach (StockData sd in e.Result)
             {
@@ -129,12 +133,12 @@ namespace DalvaNex
         /// </summary>
         private void PaintSingleView()
         {
-            if (_viewtype != "Single")
+            if (_viewtype != "Single" || stockList == null || stockList.Count == 0)
             {
                 return;
             }
             // An index past the end of the list throws ArgumentOutOfRangeException, and the catch
-            // wraps to the first item. With an empty list the catch block throws again.
+            // wraps to the first item.
             try
             {
                 txtSymbol.Text = stockList[_curIndex].symbol;
@@ -208,10 +212,11 @@ namespace DalvaNex
             {
                 sltimer.Stop();
             }
-            if (_duration != null && _duration != string.Empty)
+            int seconds;
+            if (int.TryParse(_duration, out seconds))
             {
                 sltimer = new DispatcherTimer();
-                sltimer.Interval = new TimeSpan(0, 0, 0, Convert.ToInt32(_duration));
+                sltimer.Interval = new TimeSpan(0, 0, 0, seconds);
                 sltimer.Tick += new EventHandler(sltimer_Tick);
                 sltimer.Start();
             }
@@ -334,9 +339,8 @@ namespace DalvaNex
             }
             else
             {
-                // This uses the current culture to parse, so the decimal separator must match the
-                // culture of the feed's text.
-                chval = Convert.ToDecimal(chngeval);
+                // The feed writes a dot as the decimal separator, whatever the culture.
+                chval = Convert.ToDecimal(chngeval, System.Globalization.CultureInfo.InvariantCulture);
             }
             RadialGradientBrush rgb = null;
             if (Math.Round(chval, 3) < 0)
@@ -389,8 +393,13 @@ namespace DalvaNex
         {     
             try
             {
-                IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication();
-                isoStore.DeleteFile(_fileName);
+                using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    if (isoStore.FileExists(_fileName))
+                    {
+                        isoStore.DeleteFile(_fileName);
+                    }
+                }
                 MessageBox.Show("items removed from Isolated Storage");
             }
             catch (Exception ex)
@@ -436,7 +445,7 @@ namespace DalvaNex
             }
             else
             {
-                chval = System.Convert.ToDecimal(chngeval);
+                chval = System.Convert.ToDecimal(chngeval, System.Globalization.CultureInfo.InvariantCulture);
             }
             RadialGradientBrush rgb = null;
             if (Math.Round(chval, 3) < 0)

@@ -50,15 +50,15 @@ namespace StockTickerService
 
                 foreach (string str in lines)
                 {
-                    // Quotes around text fields are removed before splitting so that names come
-                    // back without them.
+                    // A line that holds nothing but quotes is skipped.
                     string temp = str.Replace("\"", string.Empty);
 
                     if (temp != string.Empty)
                     {
-                        // Empty fields are dropped, so a blank value shifts every later field one
-                        // index to the left.
-                        string[] stockData = temp.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                        // Each field is a quoted text, which may hold commas, or the text up to the
+                        // next comma. Empty fields are dropped, so a blank value shifts every later
+                        // field one index to the left.
+                        string[] stockData = Regex.Matches(str, "\"[^\"]*\"|[^,]+").Cast<Match>().Select(m => m.Value.Replace("\"", string.Empty)).ToArray();
 
                         // Lines with fewer than five fields cannot fill every StockData member and
                         // are skipped, not reported.

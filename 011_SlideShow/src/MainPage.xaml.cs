@@ -49,8 +49,8 @@ namespace SlideShow
 
         private void client_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
         {
-            // If the download is cancelled, fails or returns null, no tiles are built and the
-            // timer never starts.
+            // If the download is cancelled, fails, returns null or lists no Image, no tiles are
+            // built and the timer never starts.
             if (!e.Cancelled && e.Error == null && e.Result != null)
             {
                 StringReader sr = new StringReader(e.Result);
@@ -80,8 +80,8 @@ namespace SlideShow
                 {
                     _imagenames = urlBuilder.ToString().Split('/');
                     _images = nameBuilder.ToString().Split('#');
+                    CreateSlides();
                 }
-                CreateSlides();
             }
         }
 
@@ -223,6 +223,8 @@ namespace SlideShow
             // _lastIndex is updated.
             Image1.Source = new BitmapImage(new Uri(_images[_lastIndex], UriKind.Relative));
             Image1.Stretch = System.Windows.Media.Stretch.Fill;
+            // One click handler at a time: the one added on an earlier change is taken off first.
+            Image1.MouseLeftButtonDown -= new MouseButtonEventHandler(Image1_MouseLeftButtonDown);
             Image1.MouseLeftButtonDown += new MouseButtonEventHandler(Image1_MouseLeftButtonDown);
             Image1.Visibility = System.Windows.Visibility.Visible;
 
@@ -230,6 +232,7 @@ namespace SlideShow
             Image2.Source = new BitmapImage(new Uri(_images[index], UriKind.Relative));
             Image2.Stretch = System.Windows.Media.Stretch.Fill;
             Image2.Tag = _imagenames[index];
+            Image2.MouseLeftButtonDown -= new MouseButtonEventHandler(Image2_MouseLeftButtonDown);
             Image2.MouseLeftButtonDown += new MouseButtonEventHandler(Image2_MouseLeftButtonDown);
 
             _lastIndex = index;
@@ -283,7 +286,9 @@ namespace SlideShow
             if (HtmlPage.IsPopupWindowAllowed)
             {
                 // Reusing the window name "new" loads later popups into the same browser window.
-                HtmlPage.PopupWindow(new Uri((Image1.Source as BitmapImage).UriSource.AbsoluteUri), "new", popupWindow);
+                // The picture's relative URI is resolved against the .xap's address, as the
+                // picture itself was.
+                HtmlPage.PopupWindow(new Uri(Application.Current.Host.Source, (Image1.Source as BitmapImage).UriSource), "new", popupWindow);
             }
 
 
@@ -299,7 +304,7 @@ namespace SlideShow
 
             if (HtmlPage.IsPopupWindowAllowed)
             {
-                HtmlPage.PopupWindow(new Uri((Image2.Source as BitmapImage).UriSource.AbsoluteUri), "new", popupWindow);
+                HtmlPage.PopupWindow(new Uri(Application.Current.Host.Source, (Image2.Source as BitmapImage).UriSource), "new", popupWindow);
             }
         }
 

@@ -34,6 +34,7 @@ namespace Microsoft.SharePoint
         }
 
         public string Url { get { return CurrentAuthority(); } }
+        public SPSite Site { get { return new SPSite(Url); } }
         public SPListCollection Lists { get; private set; }
         public bool AllowUnsafeUpdates { get; set; }
 

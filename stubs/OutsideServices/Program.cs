@@ -80,11 +80,13 @@ class Program
         return null;
     }
 
-    /// <summary>One CRLF-ended CSV line a symbol, with the fields that f asks for in its order.</summary>
+    /// <summary>One CRLF-ended CSV line a symbol, with the fields that f asks for in its order. In the
+    /// data file a name may hold commas: the fields around it are the first and the last three.</summary>
     static string Quotes(string symbols, string format)
     {
         Dictionary<string, string[]> quotes = File.ReadAllLines(Path.Combine(dataFolder, "quotes.csv"))
             .Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
+            .Select(f => new[] { f[0], string.Join(",", f.Skip(1).Take(f.Length - 4)), f[f.Length - 3], f[f.Length - 2], f[f.Length - 1] })
             .ToDictionary(f => f[0], StringComparer.OrdinalIgnoreCase);
         string[] codes = { "s", "n", "l1", "c1", "v" };
         List<int> fields = new List<int>();
