@@ -56,7 +56,8 @@ namespace GARVEREN.WebParts
 
                 
 
-               // Save First and  Last Date of the given Month: the one the user moved to, else this one
+               // Save First and  Last Date of the given Month
+                // The month shown: the one the user moved to, else the current one.
                 DateTime shownDate = cal.VisibleDate == DateTime.MinValue ? DateTime.Now : cal.VisibleDate;
                 DateTime firstDayOfMonth = new DateTime(shownDate.Year, shownDate.Month, 1);
                 // Example: first day 2010-02-01 gives AddMonths(1) = 2010-03-01, minus one day =
@@ -80,8 +81,8 @@ namespace GARVEREN.WebParts
 
         /// <summary>
         /// Builds the list of "yyyy/MM/dd" strings for days with events and stores it in this
-        /// control's ViewState["Calendar"] for cal_DayRender. Only the month of startDate is used; EndDate is not
-        /// read.
+        /// control's ViewState["Calendar"] for cal_DayRender. Only the month of startDate is used;
+        /// EndDate is not read.
         /// </summary>
         private void SaveMonthlyCalendarDates(string startDate,string EndDate)
         {
