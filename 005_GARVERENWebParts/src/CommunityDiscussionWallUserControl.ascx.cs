@@ -475,17 +475,12 @@ namespace GARVEREN.WebParts
                     lblReplyResult = (Label)repDiscussions.Items[e.Item.ItemIndex].FindControl("lblReplyResult");
 
                     SPUser loggedInUser = null;
-                    using (SPSite oSite = new SPSite(SPContext.Current.Web.Url))
-                    using (SPWeb oWeb = oSite.OpenWeb())
-                    {
-                        loggedInUser = oWeb.CurrentUser;
-                    }
                     // The reply is written with the user's own rights, and SharePoint checks the
                     // page's form digest on the update.
                     using (SPSite site = new SPSite(SPContext.Current.Web.Url))
                     using (SPWeb web = site.OpenWeb())
                     {
-
+                        loggedInUser = web.CurrentUser;
                         SPList list = web.Lists[DiscussionListName];
                         SPListItem postToReply = list.GetItemById(Convert.ToInt32(txtID.Text.Trim()));
                         Guid uniqueId = new Guid(txtGUID.Text.Trim());
