@@ -18,7 +18,7 @@ stop() {
 trap stop EXIT
 trap 'exit 130' INT TERM
 mono "$root/stubs/OutsideServices/bin/Debug/OutsideServices.exe" 8899 >"$run/outside.log" 2>&1 &
-fastcgi-mono-server4 "/applications=/:$root/example,/StockTickerService:$root/010_StockTickerService/src" \
+fastcgi-mono-server4 "/applications=/:$root/example,/StockTickerService:$root/StockTickerService" \
   "/socket=tcp:127.0.0.1:$fastcgi" >"$run/fastcgi.log" 2>&1 &
 mkdir -p "$run/tmp"
 cat >"$run/nginx.conf" <<CONF
