@@ -62,24 +62,22 @@ namespace SlideShow
                 {
                     if (reader.NodeType == XmlNodeType.Element && reader.Name == "Image")
                     {
-                        // urlBuilder collects the "name" attributes and nameBuilder collects the
-                        // "url" attributes. A missing attribute appends nothing and leaves an
-                        // empty entry.
-                        urlBuilder.Append(reader.GetAttribute("name"));
-                        urlBuilder.Append("/");
-                        nameBuilder.Append(reader.GetAttribute("url"));
+                        // A missing attribute appends nothing and leaves an empty entry.
+                        nameBuilder.Append(reader.GetAttribute("name"));
+                        nameBuilder.Append("/");
+                        urlBuilder.Append(reader.GetAttribute("url"));
                         // Every value is followed by a separator, so splitting leaves one empty
                         // trailing entry. For two images, "a/b/" gives {"a","b",""}, with Length
                         // 3. A name containing '/' or a url containing '#' adds extra entries.
-                        nameBuilder.Append("#");
+                        urlBuilder.Append("#");
                         countIndex = countIndex + 1;
                     }
 
                 }
                 if (countIndex != 0)
                 {
-                    _imagenames = urlBuilder.ToString().Split('/');
-                    _images = nameBuilder.ToString().Split('#');
+                    _imagenames = nameBuilder.ToString().Split('/');
+                    _images = urlBuilder.ToString().Split('#');
                     CreateSlides();
                 }
             }
