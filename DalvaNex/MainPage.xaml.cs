@@ -53,9 +53,9 @@ namespace DalvaNex
             ViewChangeHandler();
             if (_symbolList != string.Empty && _symbolList != null)
             {
-                StockServiceClient carsProxy = new StockServiceClient();
-                carsProxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
-                carsProxy.GetStockDataAsync(_symbolList);
+                StockServiceClient stockproxy = new StockServiceClient();
+                stockproxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
+                stockproxy.GetStockDataAsync(_symbolList);
             }
             int seconds;
             if (int.TryParse(_duration, out seconds))
@@ -95,9 +95,9 @@ namespace DalvaNex
             // order, and whichever completes last wins.
             if (_duration != null && _duration != string.Empty && _symbolList != string.Empty &&_symbolList !=null)
             {
-                StockServiceClient carsProxy = new StockServiceClient();
-                carsProxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
-                carsProxy.GetStockDataAsync(_symbolList);
+                StockServiceClient stockproxy = new StockServiceClient();
+                stockproxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
+                stockproxy.GetStockDataAsync(_symbolList);
             }
         }
 
@@ -190,8 +190,8 @@ namespace DalvaNex
             _symbolList = txtSymbols.Text;
             _duration = txtTimeDuration.Text;
             // The null check is redundant, because "== true" is already false for null.
-            bool? iscked = chkviewType.IsChecked;
-            if (iscked == true && iscked != null)
+            bool? isChecked = chkviewType.IsChecked;
+            if (isChecked == true && isChecked != null)
             {
                 _viewtype = "Single";
             }
@@ -202,9 +202,9 @@ namespace DalvaNex
             ViewChangeHandler();
             if (_symbolList != string.Empty && _symbolList != null)
             {
-                StockServiceClient carsProxy = new StockServiceClient();
-                carsProxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
-                carsProxy.GetStockDataAsync(_symbolList);
+                StockServiceClient stockproxy = new StockServiceClient();
+                stockproxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
+                stockproxy.GetStockDataAsync(_symbolList);
             }
             // The old timer must be stopped before it is replaced; otherwise it keeps ticking and
             // issues requests alongside the new one.
@@ -233,9 +233,9 @@ namespace DalvaNex
             {
                 if (_symbolList != string.Empty && _symbolList != null)
                 {
-                    StockServiceClient carsProxy = new StockServiceClient();
-                    carsProxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
-                    carsProxy.GetStockDataAsync(_symbolList);
+                    StockServiceClient stockproxy = new StockServiceClient();
+                    stockproxy.GetStockDataCompleted += new EventHandler<GetStockDataCompletedEventArgs>(stockproxy_GetStockDataCompleted);
+                    stockproxy.GetStockDataAsync(_symbolList);
                 }
             }
             catch (CommunicationException ex)
@@ -250,7 +250,7 @@ namespace DalvaNex
         /// </summary>
         private void updateControls()
         {
-            string i = string.Empty;
+            string content = string.Empty;
             try
             {
                 using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
@@ -265,27 +265,27 @@ namespace DalvaNex
                                 // Lines are joined with "," so that they can be split on "&"
                                 // below. For example, "MSFT,IBM","&","30","&","True" gives
                                 // "MSFT,IBM,&,30,&,True,".
-                                i += line + ",";
+                                content += line + ",";
                             }
                         }
                     }
                 }
-                char[] v = new char[] { '&' };
-                char[] tv = new char[] { ',' };
+                char[] partSeparator = new char[] { '&' };
+                char[] lineSeparator = new char[] { ',' };
                 // RemoveEmptyEntries drops nothing here, because every part keeps its commas. For
                 // example, the parts are "MSFT,IBM," then ",30," then ",True,".
-                string[] ii = i.Split(v, StringSplitOptions.RemoveEmptyEntries);
-                if (ii.Length < 2)
+                string[] parts = content.Split(partSeparator, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length < 2)
                 {
                     return;
                 }
                 // Cuts at the last comma to remove the trailing separator, which keeps the commas
                 // inside the symbol list. For example, "MSFT,IBM," becomes "MSFT,IBM".
-                _symbolList = ii[0].Substring(0, ii[0].LastIndexOf(','));
+                _symbolList = parts[0].Substring(0, parts[0].LastIndexOf(','));
                 // Splitting on "," and dropping empties removes the commas around the value. For
                 // example, ",30," becomes "30", and ",," gives no entries, which the catch turns
                 // into an empty duration.
-                string[] dur = ii[1].Split(tv, StringSplitOptions.RemoveEmptyEntries);
+                string[] dur = parts[1].Split(lineSeparator, StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
                     _duration = dur[0];
@@ -296,9 +296,9 @@ namespace DalvaNex
                 }
                 // The view line is optional, so files with only two parts keep the default "Multi"
                 // view.
-                if (ii.Length == 3)
+                if (parts.Length == 3)
                 {
-                    string[] viewtype = ii[2].Split(tv, StringSplitOptions.RemoveEmptyEntries);
+                    string[] viewtype = parts[2].Split(lineSeparator, StringSplitOptions.RemoveEmptyEntries);
                     // If the third part is only commas, viewtype is empty and this index throws,
                     // which the IsolatedStorageException catch does not handle.
                     if (viewtype[0] == "True")
