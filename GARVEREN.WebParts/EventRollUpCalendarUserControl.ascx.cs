@@ -135,7 +135,7 @@ namespace GARVEREN.WebParts
                             // days yields N+1 entries.
                             for (int i = 1; i <= Numberofdays; i++)
                             {
-                                dateList.Add(StartEventDate.AddDays(Convert.ToDouble(i)).ToString("yyyy/MM/dd"));
+                                dateList.Add(StartEventDate.AddDays(i).ToString("yyyy/MM/dd"));
                             }
                         }
                         else
@@ -351,15 +351,15 @@ namespace GARVEREN.WebParts
                             + @"</Value></Gt></And></Where>";
                 
                 // The two queries do not overlap, so no item is listed twice.
-                SPListItemCollection SiN = list.GetItems(query_2);
-                SPListItemCollection SiNN = list.GetItems(query);
+                SPListItemCollection spanningItems = list.GetItems(query_2);
+                SPListItemCollection startOrEndItems = list.GetItems(query);
                 bool records= false;
                 pnlEvents.Controls.Add(new LiteralControl("<div >"));
                 pnlEvents.Controls.Add(new LiteralControl("<UL id='EventsList' >"));
-                if (SiNN.Count > 0)
+                if (startOrEndItems.Count > 0)
                 {
                     records=true;
-                    foreach (SPListItem item in SiNN)
+                    foreach (SPListItem item in startOrEndItems)
                     {
                         string URL = string.Empty;
                         try
@@ -380,10 +380,10 @@ namespace GARVEREN.WebParts
                     }
                 }
                 
-                if (SiN.Count > 0)
+                if (spanningItems.Count > 0)
                 {
                     records = true;
-                    foreach (SPListItem item in SiN)
+                    foreach (SPListItem item in spanningItems)
                     {
                         string URL = string.Empty;
                         try
