@@ -33,11 +33,11 @@ namespace Velbero.TORVAVO.WebParts
         {
             List<SPList> lists = new List<SPList>();
             //get only the Generic Lists
-            foreach (SPList listen in curWeb.GetListsOfType(SPBaseType.GenericList))
+            foreach (SPList list in curWeb.GetListsOfType(SPBaseType.GenericList))
             {
                 //Calendar List
-                if (listen.BaseTemplate == SPListTemplateType.Events)
-                    lists.Add(listen);
+                if (list.BaseTemplate == SPListTemplateType.Events)
+                    lists.Add(list);
             }
             return lists;
         }
@@ -54,11 +54,11 @@ namespace Velbero.TORVAVO.WebParts
                 SPWeb spWeb = SPControl.GetContextWeb(Context);
                 ddCalendarLists = new DropDownList();
                 //Get All Calendar Lists
-                List<SPList> colNewsLists = GetAllCalendarLists(spWeb);
+                List<SPList> calendarLists = GetAllCalendarLists(spWeb);
                 //Bind the List to the Dropdown
-                if (colNewsLists.Count > 0)
+                if (calendarLists.Count > 0)
                 {
-                    foreach (SPList list in colNewsLists)
+                    foreach (SPList list in calendarLists)
                     {
                         // The title is used as both text and value because the web part later
                         // looks the list up by title.
