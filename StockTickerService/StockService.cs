@@ -65,13 +65,13 @@ namespace StockTickerService
                         if (stockData.Length < 5)
                             continue;
 
-                        StockData fileLineObj = new StockData();
-                        fileLineObj.symbol = stockData[0].ToString();
-                        fileLineObj.StockName = stockData[1].ToString();
-                        fileLineObj.LastTrade = stockData[2].ToString();
-                        fileLineObj.Change = stockData[3].ToString();
-                        fileLineObj.Volume = stockData[4].ToString();
-                        theQuotes.Add(fileLineObj);
+                        StockData quote = new StockData();
+                        quote.symbol = stockData[0];
+                        quote.StockName = stockData[1];
+                        quote.LastTrade = stockData[2];
+                        quote.Change = stockData[3];
+                        quote.Volume = stockData[4];
+                        theQuotes.Add(quote);
                     }
                 }
             }
@@ -84,9 +84,9 @@ namespace StockTickerService
             string encodedSymbols = string.Join("+", symbols.Split('+').Select(Uri.EscapeDataString));
             // The format string requests fields in the order symbol, name, last trade, change,
             // volume, which the indexes in GetStockData rely on.
-            string timeWebAddy = "http://finance.yahoo.com/d/quotes.csv?s=" + encodedSymbols + "&f=snl1c1v";
+            string quoteUrl = "http://finance.yahoo.com/d/quotes.csv?s=" + encodedSymbols + "&f=snl1c1v";
 
-            WebRequest wrGETURL = WebRequest.Create(timeWebAddy);
+            WebRequest wrGETURL = WebRequest.Create(quoteUrl);
 
             WebResponse objResponse = wrGETURL.GetResponse(); // Returns a response from an Internet resource
 
