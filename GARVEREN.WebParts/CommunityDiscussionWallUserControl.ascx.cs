@@ -97,8 +97,7 @@ namespace GARVEREN.WebParts
                     if (repliesCount != 0)
                     {
                         lnkViewReplies.Attributes.Add("onclick", "return ShowHideAllReplies(this,'" + e.Item.FindControl("divAllReplies").ClientID + "');");
-                        DataTable dtReplies = new DataTable();
-                        dtReplies = GetReplies(Convert.ToInt32(txtDiscussionID.Text));
+                        DataTable dtReplies = GetReplies(Convert.ToInt32(txtDiscussionID.Text));
                         repReplies.ItemDataBound += new RepeaterItemEventHandler(repReplies_ItemDataBound);
                         repReplies.DataSource = dtReplies;
                         repReplies.DataBind();
@@ -464,15 +463,11 @@ namespace GARVEREN.WebParts
             {
                 if (e.CommandName == "SubmitReply")
                 {
-                    TextBox txtReply = new TextBox();
-                    txtReply = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtReply");
-                    TextBox txtID = new TextBox();
-                    txtID = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtDiscussionID");
+                    TextBox txtReply = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtReply");
+                    TextBox txtID = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtDiscussionID");
 
-                    TextBox txtGUID = new TextBox();
-                    txtGUID = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtDiscussionGUID");
-                    Label lblReplyResult = new Label();
-                    lblReplyResult = (Label)repDiscussions.Items[e.Item.ItemIndex].FindControl("lblReplyResult");
+                    TextBox txtGUID = (TextBox)repDiscussions.Items[e.Item.ItemIndex].FindControl("txtDiscussionGUID");
+                    Label lblReplyResult = (Label)repDiscussions.Items[e.Item.ItemIndex].FindControl("lblReplyResult");
 
                     SPUser loggedInUser = null;
                     // The reply is written with the user's own rights, and SharePoint checks the
