@@ -39,12 +39,11 @@ namespace GARVEREN.WebParts.QuickPoll
             {
                 if (fl.Type == SPFieldType.Choice)
                 {
-                    // A poll's question is a Choice field, as QuickPoll reads it. SPFieldChoice
-                    // derives from SPFieldMultiChoice, so both casts are valid for it.
+                    // A poll's question is a Choice field, as QuickPoll reads it.
                     SPFieldChoice spFC = (SPFieldChoice)fl;
                     // A poll needs at least two options, so a question with one or no choices
                     // makes the survey unusable.
-                    if (((SPFieldMultiChoice)spFC).Choices.Count > 1)
+                    if (spFC.Choices.Count > 1)
                     {
                         return true;
                     }
