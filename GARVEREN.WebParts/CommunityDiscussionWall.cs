@@ -49,10 +49,10 @@ namespace GARVEREN.WebParts
                 // The loaded control is cast to CommunityDiscussionWallUserControl; if the .ascx
                 // at _ascxPath is missing or of another type, LoadControl or the cast throws and
                 // no posts are added.
-                CommunityDiscussionWallUserControl webpart = (CommunityDiscussionWallUserControl)Page.LoadControl(_ascxPath);
-                webpart.DiscussionListName = _discussionListName;
-                webpart.PageSize = _pageSize;
-                Controls.Add(webpart);
+                CommunityDiscussionWallUserControl control = (CommunityDiscussionWallUserControl)Page.LoadControl(_ascxPath);
+                control.DiscussionListName = _discussionListName;
+                control.PageSize = _pageSize;
+                Controls.Add(control);
             }
             finally
             {

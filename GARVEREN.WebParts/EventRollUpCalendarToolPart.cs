@@ -127,12 +127,12 @@ namespace GARVEREN.WebParts
                 {
                     // If the saved name is not among the lists, nothing is marked selected, and
                     // the dropdown defaults to its first item when rendered.
-                    string spDocLibName = objWebPart.CalendarListName;
+                    string selectedValue = objWebPart.CalendarListName;
 
                     //associate the custom web prop settings with the tool part user interface
                     for (int i = 0; i < ddCalendarLists.Items.Count; i++)
                     {
-                        if (ddCalendarLists.Items[i].Value == spDocLibName)
+                        if (ddCalendarLists.Items[i].Value == selectedValue)
                         {
                             ddCalendarLists.Items[i].Selected = true;
                             break;
