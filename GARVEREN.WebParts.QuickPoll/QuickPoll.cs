@@ -438,7 +438,7 @@ namespace GARVEREN.WebParts.QuickPoll {
             SPListItem newSurveyItem = surveyList.Items.Add();
             newSurveyItem["Created"] =  DateTime.Now;
             newSurveyItem["Name"] = "View Response #" + (surveyList.Items.Count + 1).ToString();
-            newSurveyItem[choiceField.Id] = rblChoices.SelectedValue.ToString();
+            newSurveyItem[choiceField.Id] = rblChoices.SelectedValue;
             string userName = curWeb.CurrentUser.LoginName;
             newSurveyItem.Update();
 

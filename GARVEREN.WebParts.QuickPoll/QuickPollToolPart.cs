@@ -122,7 +122,7 @@ namespace GARVEREN.WebParts.QuickPoll
             catch (Exception ex)
             {
                 // The error is not shown here. ApplyChanges passes it on to the web part.
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
 
@@ -206,7 +206,7 @@ namespace GARVEREN.WebParts.QuickPoll
             catch (Exception ex)
             {
                 //Save any exception and return true
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
                 if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
             // A failure still returns true, so the page does not stop. The message is passed on
@@ -258,7 +258,7 @@ namespace GARVEREN.WebParts.QuickPoll
             }
             catch (Exception ex)
             {
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
     }

@@ -250,15 +250,15 @@ namespace GARVEREN.WebParts.WeatherWidget
                 if( ddlLocationList.Items.Count > -1 )
                     if( ddlLocationList.SelectedIndex > -1 ) {
                         TxtWeather.Text = ddlLocationList.SelectedItem.ToString();
-                        lcCode = ddlLocationList.SelectedValue.ToString() + "^" + ddlLocationList.SelectedItem.ToString();
+                        lcCode = ddlLocationList.SelectedValue + "^" + ddlLocationList.SelectedItem.ToString();
                     }
 
                 if( lcCode != "" ) {
                     // Example: "wc:USNV0049^Las Vegas, NV" gives code "wc:USNV0049" and name "Las
                     // Vegas, NV".
-                    DefaultLocationCode = lcCode.Substring( 0, lcCode.IndexOf( "^" ) ).ToString();
+                    DefaultLocationCode = lcCode.Substring( 0, lcCode.IndexOf( "^" ) );
                     DefaultLocation = lcCode.Substring( lcCode.IndexOf( "^" ) + 1 ).Trim();
-                    UpdateWeatherData( "MyWeatherConfiguration", lcCode.Substring( 0, lcCode.IndexOf( "^" ) ).ToString() );
+                    UpdateWeatherData( "MyWeatherConfiguration", lcCode.Substring( 0, lcCode.IndexOf( "^" ) ) );
                 }
             } catch( System.Exception ex ) {
                 HandleException( ex );

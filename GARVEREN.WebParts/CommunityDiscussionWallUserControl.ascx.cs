@@ -50,7 +50,7 @@ namespace GARVEREN.WebParts
         {
             try
             {
-                urlFormatStringAmp = "&Source=" + SPEncode.UrlEncode(this.Page.Request.RawUrl.ToString());
+                urlFormatStringAmp = "&Source=" + SPEncode.UrlEncode(this.Page.Request.RawUrl);
                 if (!IsPostBack)
                 {
                     lblError.Visible = false;

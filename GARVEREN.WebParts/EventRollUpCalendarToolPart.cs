@@ -71,7 +71,7 @@ namespace GARVEREN.WebParts
             catch (Exception ex)
             {
                 // Stored so ApplyChanges can pass it to the web part through AnyExceptions.
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
 
@@ -106,7 +106,7 @@ namespace GARVEREN.WebParts
             }
             catch (Exception ex)
             {
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
                 if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
             // Returns true even if an exception was caught; its message is passed on to the web
@@ -142,7 +142,7 @@ namespace GARVEREN.WebParts
             }
             catch (Exception ex)
             {
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
     }

@@ -364,7 +364,7 @@ namespace GARVEREN.WebParts
                         string URL = string.Empty;
                         try
                         {
-                            string calendarsource = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(this.Page.Request.RawUrl.ToString());
+                            string calendarsource = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(this.Page.Request.RawUrl);
                             // Builds the display form link by replacing "calendar.aspx" in the
                             // default view URL. The match is case-sensitive, so a view with any
                             // other name keeps its own URL. Source returns the user to this page.
@@ -388,7 +388,7 @@ namespace GARVEREN.WebParts
                         string URL = string.Empty;
                         try
                         {
-                            string calendarsource = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(this.Page.Request.RawUrl.ToString());
+                            string calendarsource = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(this.Page.Request.RawUrl);
                             URL = item.ParentList.DefaultViewUrl.Replace("calendar.aspx", "DispForm.aspx?ID=") + item.ID + calendarsource;
                             pnlEvents.Controls.Add(new LiteralControl("<li><a href='" + URL + "'>" + Microsoft.SharePoint.Utilities.SPHttpUtility.HtmlEncode(item.Title) + "</a></li>"));
                         }

@@ -74,7 +74,7 @@ namespace Velbero.TORVAVO.WebParts
             catch (System.Exception ex)
             {
                 //Capture Exception
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
         /// <summary>
@@ -114,7 +114,7 @@ namespace Velbero.TORVAVO.WebParts
             catch (System.Exception ex)
             {
                 //Catch the Exception
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
                 if (objWebPart != null) objWebPart.AnyExceptions = toolPartException;
             }
             // Still reports success after a caught exception; the message is passed on to the
@@ -146,7 +146,7 @@ namespace Velbero.TORVAVO.WebParts
             }
             catch (System.Exception ex)
             {
-                toolPartException = ex.Message.ToString();
+                toolPartException = ex.Message;
             }
         }
 

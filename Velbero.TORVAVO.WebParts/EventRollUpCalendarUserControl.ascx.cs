@@ -327,7 +327,7 @@ namespace Velbero.TORVAVO.WebParts
                         {
                             // Source lets the display form return to the current page when it
                             // closes.
-                            string param = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(Page.Request.RawUrl.ToString());
+                            string param = "&Source=" + Microsoft.SharePoint.Utilities.SPEncode.UrlEncode(Page.Request.RawUrl);
                             // Builds the item form URL by replacing the view page name in the
                             // default view URL; this only works when the default view is
                             // calendar.aspx.
