@@ -116,7 +116,7 @@ namespace Velbero.TORVAVO.WebParts
             string viewFields = "<FieldRef Name=\"EventDate\" /><FieldRef Name=\"Title\" /><FieldRef Name=\"EndDate\" />";
 
             SPQuery spQuery = null;
-            SPList _list = null;
+            SPList list = null;
             DataTable dtCalendarTable = null;
             ArrayList aldates = null;
             try
@@ -130,8 +130,8 @@ namespace Velbero.TORVAVO.WebParts
                 spQuery.CalendarDate = Convert.ToDateTime(startDate);
                 // The current web, as the links and the event list use.
                 SPWeb spWeb = SPContext.Current.Web;
-                _list = spWeb.Lists[_calendarListName];
-                dtCalendarTable = _list.GetItems(spQuery).GetDataTable();
+                list = spWeb.Lists[_calendarListName];
+                dtCalendarTable = list.GetItems(spQuery).GetDataTable();
                 aldates = new ArrayList();
                 if (dtCalendarTable != null)
                 {
@@ -156,7 +156,7 @@ namespace Velbero.TORVAVO.WebParts
             finally
             {
                 spQuery = null;
-                _list = null;
+                list = null;
                 dtCalendarTable = null;
             }
         }
@@ -299,14 +299,14 @@ namespace Velbero.TORVAVO.WebParts
                 // Returns without a message when there is no site context, leaving the panel
                 // empty.
                 if (site == null) return;
-                SPList _list = null;
+                SPList list = null;
                 try
                 {
-                    _list = SPContext.Current.Web.Lists[_calendarListName];
+                    list = SPContext.Current.Web.Lists[_calendarListName];
                 }
                 catch (System.Exception) { HandleException(_calendarListName + " : List Not Found"); }
 
-                if (_list == null) { HandleException("List Not Found"); return; }
+                if (list == null) { HandleException("List Not Found"); return; }
 
                 SPQuery query = new SPQuery();
                 query.ExpandRecurrence = true;
@@ -314,7 +314,7 @@ namespace Velbero.TORVAVO.WebParts
                 // Compares EventDate with midnight of the selected date, so the match depends on
                 // how SharePoint applies it when recurrence is expanded.
                 query.Query = " <Where><Eq><FieldRef Name='EventDate'/><Value Type='DateTime'>" + this.cal.SelectedDate.ToString("yyyy-MM-ddTHH\\:mm\\:ssZ") + "</Value></Eq></Where>";
-                SPListItemCollection col = _list.GetItems(query);
+                SPListItemCollection col = list.GetItems(query);
 
                 pnlEvents.Controls.Add(new LiteralControl("<div >"));
                 if (col.Count > 0)
