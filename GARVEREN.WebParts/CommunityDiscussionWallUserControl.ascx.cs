@@ -180,8 +180,8 @@ namespace GARVEREN.WebParts
                                     string author = string.Empty;
                                     if (item["Created By"] != null)
                                     {
-                                        SPFieldUser authorFieldChoice = (SPFieldUser)item.Fields["Created By"];
-                                        SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorFieldChoice.GetFieldValue(item["Created By"].ToString());
+                                        SPFieldUser authorField = (SPFieldUser)item.Fields["Created By"];
+                                        SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorField.GetFieldValue(item["Created By"].ToString());
                                         SPUser spUser = authorFieldValue.User;
 
                                         string userDetails = GetUserProfileDetails(spUser, "Small");
@@ -248,8 +248,8 @@ namespace GARVEREN.WebParts
                                     string author = string.Empty;
                                     if (item["Created By"] != null)
                                     {
-                                        SPFieldUser authorFieldChoice = (SPFieldUser)item.Fields["Created By"];
-                                        SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorFieldChoice.GetFieldValue(item["Created By"].ToString());
+                                        SPFieldUser authorField = (SPFieldUser)item.Fields["Created By"];
+                                        SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorField.GetFieldValue(item["Created By"].ToString());
                                         SPUser spUser = authorFieldValue.User;
 
                                         string userDetails = GetUserProfileDetails(spUser, "Small");
@@ -350,8 +350,8 @@ namespace GARVEREN.WebParts
                             }
                             dtDiscussionThreads.Rows[i]["ItemURL"] = url;
                             dtDiscussionThreads.Rows[i]["CreatedDateTime"] = string.Format("{0:dd MMM, yyyy hh:mm tt}", DateTime.Parse(item["Created"].ToString()));
-                            SPFieldUser authorFieldChoice = (SPFieldUser)oList.Fields[SPBuiltInFieldId.Author];
-                            SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorFieldChoice.GetFieldValue(item[SPBuiltInFieldId.Author].ToString());
+                            SPFieldUser authorField = (SPFieldUser)oList.Fields[SPBuiltInFieldId.Author];
+                            SPFieldUserValue authorFieldValue = (SPFieldUserValue)authorField.GetFieldValue(item[SPBuiltInFieldId.Author].ToString());
                             SPUser spUser = authorFieldValue.User;
                             string userDetails = GetUserProfileDetails(spUser, "Medium");
                             string[] arrUserDetails = userDetails.Split('^');
